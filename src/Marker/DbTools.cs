@@ -12,6 +12,7 @@ using System.Linq;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using ZedGraph;
+using PubFuncs = McBank.Common.PublicFunc;
 
 namespace McBank.Marker
 {

@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using McBank;
+using McBank.Common;
+using McBank.Marker;
+using Xunit;
+
+public class ImportTests
+{
+    static void Subject()
+    {
+        H.NewDb();
+        H.Subject("T1", 2);
+        MainForm.PickSubject("T1");
+        DbTools.LoadOption("T1");
+    }
+
+    static string Import(int type, string file)
+    {
+        return H.Answer(() => Assert.True(DbTools.DoImport(type)), file: file).Last();
+    }
+
+    static string Fails(Func<int> import)
+    {
+        int result = -1;
+        var shown = H.Answer(() => result = import());
+        Assert.Equal(0, result);
+        return shown.Single();
+    }
+
+    [Fact]
+    public void DoImportReadsEachKindFromCsv()
+    {
+        Subject();
+        Assert.Equal("Đã import thành công: 2 dòng.", Import(0, H.Csv("mamon,made", "T1,101", "T1,102", "T2,103")));
+        Assert.Equal("101,102", H.Column("Select made From dethi Order By made"));
+        Assert.Equal("Đã import thành công: 4 dòng.", Import(1, H.Csv("mamon,made,cauhoi,cautron,troncl1,troncl2,troncl3,troncl4,troncl5",
+            "T1,101,1,1,A,B,C,D,", "T1,101,2,2,A,B,C,D,", "T1,102,1,2,B,A,D,C,", "T1,102,2,1,D,C,B,A,")));
+        Assert.Equal("2BADC", H.Column("Select cautron||troncl1||troncl2||troncl3||troncl4 From hoanvi Where made='102' And cauhoi=1"));
+        Assert.Equal("Đã import thành công: 2 dòng.", Import(2, H.Csv("mamon,cauhoi,dapan,diem", "T1,1,A,5", "T1,2,B,5")));
+        Assert.Equal("Đã import thành công: 4 dòng.", Import(3, H.Csv("mamon,made,cautron,dapan,diem", "T1,101,1,A,5", "T1,101,2,B,5", "T1,102,1,C,5", "T1,102,2,D,5")));
+        Assert.Equal("/A/5,/B/5,102/C/5,102/D/5", H.Column("Select made||'/'||dapan||'/'||diem From dapan Where made<>'101' Order By made,cauhoi"));
+    }
+
+    [Fact]
+    public void DoImportReadsTheDataSheetOfAnXlsxFile()
+    {
+        Subject();
+        Assert.Equal("Đã import thành công: 2 dòng.", Import(0, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "dethi.xlsx")));
+        Assert.Equal("101,102", H.Column("Select made From dethi Order By made"));
+    }
+
+    [Fact]
+    public void ImportsRejectWhatTheyCheck()
+    {
+        Subject();
+        Assert.Equal("Chưa nhập mã đề.", Fails(() => DbTools.ImportHoanvi(H.Table("mamon,made,cauhoi,cautron,troncl1,troncl2,troncl3,troncl4", "T1,101,1,1,A,B,C,D"))));
+        Assert.Equal("Chưa nhập mã đề.", Fails(() => DbTools.ImportDapanAll(H.Table("mamon,made,cautron,dapan", "T1,101,1,A"))));
+        Assert.Equal("Không tìm thấy cột made.", Fails(() => DbTools.ImportDethi(H.Table("mamon", "T1"))));
+        Assert.StartsWith("Không đúng số câu hỏi.", Fails(() => DbTools.ImportDapan(H.Table("mamon,cauhoi,dapan", "T1,1,A"))));
+        Assert.Equal("Đáp án câu hỏi 2 không đúng (nhập ABCDE).", Fails(() => DbTools.ImportDapan(H.Table("mamon,cauhoi,dapan", "T1,1,A", "T1,2,F"))));
+        H.Row("dethi", "T1", "101");
+        Assert.Equal("Đề 101. Hoán vị câu trộn 2 thiếu lựa chọn B.", Fails(() => DbTools.ImportHoanvi(H.Table("mamon,made,cauhoi,cautron,troncl1,troncl2,troncl3,troncl4",
+            "T1,101,1,1,A,B,C,D", "T1,101,2,2,A,A,C,D"))));
+        Assert.Equal("", H.Column("Select made From hoanvi Union All Select made From dapan"));
+    }
+
+    [Fact]
+    public void SynCopiesTheExportTablesUnlessTheSubjectHasThem()
+    {
+        Subject();
+        H.Row("____ExportDethi", "T1", "101");
+        H.Row("____ExportDapan", "T1", 1, "A");
+        H.Row("____ExportHoanvi", "T1", "101", 1, 1, "A", "B", "C", "D", "");
+        Assert.True(DbTools.SynSwapCode(true));
+        DbTools.SynStandard(true);
+        Assert.True(DbTools.SynSwap(true));
+        DbConnect.ExecSql("Update ____ExportDethi Set made='102'");
+        DbConnect.ExecSql("Update ____ExportDapan Set dapan='B'");
+        DbConnect.ExecSql("Update ____ExportHoanvi Set troncl1='D', troncl4='A'");
+        Assert.False(DbTools.SynSwapCode(true));
+        DbTools.SynStandard(true);
+        Assert.False(DbTools.SynSwap(true));
+        bool result = true;
+        Assert.Equal("Môn thi đã có mã đề, thay thế?", H.Answer(() => result = DbTools.SynSwapCode(false), DialogResult.No).Single());
+        Assert.False(result);
+        Assert.Equal("101/A/ABCD", H.Column("Select d.made||'/'||a.dapan||'/'||h.troncl1||troncl2||troncl3||troncl4 From dethi d, dapan a, hoanvi h"));
+        H.Answer(() => result = DbTools.SynSwapCode(false));
+        Assert.True(result);
+        H.Answer(() => DbTools.SynStandard(false));
+        H.Answer(() => result = DbTools.SynSwap(false));
+        Assert.True(result);
+        Assert.Equal("102/B/DBCA", H.Column("Select d.made||'/'||a.dapan||'/'||h.troncl1||troncl2||troncl3||troncl4 From dethi d, dapan a, hoanvi h"));
+    }
+}
