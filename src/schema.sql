@@ -30,3 +30,27 @@ Create Table ____ExportHoanvi (mamon TEXT, made TEXT, cauhoi INTEGER, cautron IN
 Create Table baithi (mamon TEXT, mautin INTEGER, made TEXT, traloi TEXT, traloi0 TEXT,
     diem NUMERIC, diemtotal NUMERIC, ketqua INTEGER, xoa INTEGER, Primary Key (mamon, mautin));
 Create View vBaithi As Select * From baithi;
+-- The question bank. Question texts and answers are text; a group's content may be UTF-8 bytes.
+Create Table Question (
+    QuestionID GUID Primary Key,
+    SubjectID GUID,
+    ParentID GUID,              -- the question that this child question belongs to
+    QuestionNbr TEXT,
+    Question TEXT,              -- a parent's text holds [<i>] tokens, a child's its (<n>) place
+    ChildYN BOOLEAN, ChildOrderNo INTEGER, ChildSwapYN BOOLEAN, NoOfChildren INTEGER Default 0,
+    SkipAnswersYN BOOLEAN, NoOfAnswers INTEGER Default 4, MaxAnswerLen INTEGER Default 100, TheAnswer INTEGER,
+    Answer1 TEXT, Answer2 TEXT, Answer3 TEXT, Answer4 TEXT, Answer5 TEXT,
+    Answer1SwapYN BOOLEAN, Answer2SwapYN BOOLEAN, Answer3SwapYN BOOLEAN, Answer4SwapYN BOOLEAN, Answer5SwapYN BOOLEAN,
+    f_phanban INTEGER, DiffLvlSubjective NUMERIC, DistincLvlSubjective NUMERIC,
+    DiffLvlAvgStat NUMERIC, DistincLvlAvgStat NUMERIC, TotalStatSample INTEGER,
+    AuthorName TEXT, InputDate DATETIME, ApprovedBy TEXT, ApprovedDate DATETIME, LockedDate DATETIME,
+    LUpdateName TEXT, LUpdateDate DATETIME, ActiveSetBy TEXT, ActiveSetDate DATETIME
+);
+Create View vQuestionInfo As Select q.*, s.SubjDescr From Question q Left Join Subject s On s.SubjectID=q.SubjectID;
+-- A paper (PaperID is the subject's SubjectID): its groups and its questions in order, with a1 to a5 the
+-- source answer shown at each position.
+Create Table SamplePaperGroup (PaperID GUID, GroupNo INTEGER, Content BLOB);
+Create Table SamplePaperContent (PaperID GUID, QuestionID GUID, OrderNo INTEGER, GroupNo INTEGER,
+    a1 INTEGER, a2 INTEGER, a3 INTEGER, a4 INTEGER, a5 INTEGER);
+Create View vSamplePaperContent As Select p.PaperID, p.OrderNo, p.GroupNo, p.a1, p.a2, p.a3, p.a4, p.a5, q.*
+    From SamplePaperContent p Inner Join Question q On q.QuestionID=p.QuestionID;

@@ -51,6 +51,13 @@ namespace McBank.Common
             return Bind(cmd, sql, values).ExecuteNonQuery();
         }
 
+        /// <summary>The column of the first row, or null when there is none.</summary>
+        public static object ReadImage(string sql, string column, SQLiteConnection conn, params object[] values)
+        {
+            DataTable dt = Select(sql, conn, values);
+            return dt.Rows.Count > 0 ? dt.Rows[0][column] : null;
+        }
+
         private static SQLiteCommand Bind(SQLiteCommand cmd, string sql, object[] values)
         {
             cmd.CommandText = sql;

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Data;
 using System.Windows.Forms;
 
@@ -37,6 +39,13 @@ namespace McBank.Common
                 start += count;
             }
             return subs;
+        }
+
+        /// <summary>A date as dd/MM/yyyy, or "" when the value holds none.</summary>
+        public static string DateToStr(object value)
+        {
+            DateTime date;
+            return DateTime.TryParse(StringFunctions.AsString(value), CultureInfo.InvariantCulture, DateTimeStyles.None, out date) ? date.ToString("dd/MM/yyyy") : "";
         }
     }
 

@@ -19,5 +19,14 @@ namespace McBank.Common
         public static PaperInfo CurPaperInfo = new PaperInfo();
         /// <summary>The group of the current subject, or the subject itself when it has none.</summary>
         public static PaperInfo CurSubjectGroup = new PaperInfo();
+
+        /// <summary>Printing: the answers' indent in cm, the space before a question in points, and "1" to colour
+        /// the question numbers and the answer letters.</summary>
+        public static float AnswerLeftIndent = 0.5f;
+        public static float SpaceBeforeSQuestion = 6;
+        public static string QuestNoColor = "1";
+        public static string QuestABColor = "1";
+        /// <summary>The view of a paper's content: one row a question, with the question's columns.</summary>
+        public static string EPrintPaperContent = "vSamplePaperContent";
     }
 }
