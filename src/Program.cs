@@ -13,7 +13,7 @@ namespace McBank
             DbConnect.Open(Config.ReadStrSetting("Database"));
             FormBase.ProductInfo.Value = "Ngân hàng đề thi";
             Application.EnableVisualStyles();
-            Application.Run(new Form { Text = FormBase.ProductInfo.Value });
+            Application.Run(new MainForm());
         }
 
         public static void StartWait()

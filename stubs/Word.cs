@@ -2,8 +2,8 @@
 // assembly (Microsoft.Office.Interop.Word); only the members the program calls. A document is its text,
 // addressed by character positions, with the character formatting kept per character. Paragraphs end with
 // '\r' and the text always ends with one. A table sits in the text as cells each closed by an end-of-cell
-// mark and rows each closed by an end-of-row mark; both marks end paragraphs too. Paragraph formatting is
-// taken and not kept.
+// mark and rows each closed by an end-of-row mark; both marks end paragraphs too, and so does a page break.
+// Paragraph formatting is taken and not kept.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -113,7 +113,7 @@ namespace Microsoft.Office.Interop.Word
 
         internal static bool EndsParagraph(char c)
         {
-            return c == '\r' || c == CellMark || c == RowMark;
+            return c == '\r' || c == CellMark || c == RowMark || c == '\f';
         }
 
         /// <summary>
@@ -139,7 +139,10 @@ namespace Microsoft.Office.Interop.Word
 
         internal void Show()
         {
-            RichTextBox box = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true };
+            RichTextBox box = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true, BackColor = Color.White };
+            Form form = new Form { Text = "Word", Width = 800, Height = 600 };
+            form.Controls.Add(box);
+            form.Show();
             box.Text = text.ToString().Replace('\r', '\n').Replace(CellMark, '\t').Replace(RowMark, '\n').Replace('\f', '\n');
             for (int i = 0, j; i < fmts.Count; i = j)
             {
@@ -150,9 +153,7 @@ namespace Microsoft.Office.Interop.Word
                     | (f.Italic != 0 ? FontStyle.Italic : 0) | (f.Underline != WdUnderline.wdUnderlineNone ? FontStyle.Underline : 0));
                 box.SelectionColor = f.Color == WdColor.wdColorAutomatic ? Color.Black : ColorTranslator.FromWin32((int)f.Color);
             }
-            Form form = new Form { Text = "Word", Width = 800, Height = 600 };
-            form.Controls.Add(box);
-            form.Show();
+            box.Select(0, 0);
         }
     }
 

@@ -94,4 +94,15 @@ public class ImportTests
         Assert.True(result);
         Assert.Equal("102/B/DBCA", H.Column("Select d.made||'/'||a.dapan||'/'||h.troncl1||troncl2||troncl3||troncl4 From dethi d, dapan a, hoanvi h"));
     }
+
+    [Fact]
+    public void ImportCommonWritesTheSheetsOverTheSameKeys()
+    {
+        H.NewDb();
+        H.Sheet("101", 1, "1", "AAAA");
+        H.Sheet("101", 3, "1", "CCCC");
+        string csv = H.Csv("mamon,mautin,made,traloi,hoten", "101,1,102,ABCD,An", "101,2,101,DCBA,Bình");
+        Assert.Equal(2, DbTools.ImportCommon(csv, "baithi", "mamon,mautin"));
+        Assert.Equal("1/102/ABCD,2/101/DCBA,3/1/CCCC", H.Column("Select mautin||'/'||made||'/'||traloi From baithi Where mamon='101' Order By mautin"));
+    }
 }

@@ -11,7 +11,7 @@ public class MarkerTests
     /// Subject T1: 4 questions, standard key ABCD worth 2.5 each, version 101 as printed, version 102
     /// with the questions reversed and the options turned (its key is CBAD).
     /// </summary>
-    static void Std(bool withStd = true)
+    internal static void Std(bool withStd = true)
     {
         H.NewDb();
         H.Subject("T1", 4);
@@ -184,5 +184,9 @@ public class MarkerTests
         Assert.Equal(7.5m, DbTools.DoMarkOne("T1", "102", "CBAA", out cnt));
         Assert.Equal(3, cnt);
         Assert.Equal(0m, DbTools.DoMarkOne("T1", "999", "CBAD", out cnt));
+        // With swaps skipped every sheet is marked against the one key, as DoMark does.
+        H.Set("T1", "SkipSwap", true);
+        DbTools.LoadOption("T1");
+        Assert.Equal(10m, DbTools.DoMarkOne("T1", "102", "ABCD", out cnt));
     }
 }

@@ -159,4 +159,15 @@ public class PrintTests
         Table table = PrintCommon.GetAnswerLayout(new Application().Documents.Add(), 4, 130);
         Assert.Equal("2 2", table.Columns.Count + " " + table.Range.Text.Count(c => c == '\u001E'));
     }
+
+    [Fact]
+    public void PrintPaperPrintsEachGroupAndNumbersTheQuestionsOn()
+    {
+        Bank();
+        Assert.Equal("\rPhần I\rCâu 1: Thủ đô?\rA. q1b\tB. q1a\tC. q1c\tD. q1d\r\rĐọc, trả lời câu 2 đến 3; 2-3.\rCâu 2:  Một\r"
+            + "A. c1a\tB. c1b\tC. c1c\tD. c1d\rCâu 3: \tA. c2d\tB. c2c\r\tC. c2b\tD. c2a\r\rCâu 4: Tự luận\r\r", MainForm.PrintPaper(0).Content.Text);
+        Assert.Equal("wdColorRed wdUnderlineDouble", Look(MainForm.PrintPaper(1), "B. "));
+        Assert.Equal(16, MainForm.PrintPaper(2).InlineShapes.Count);
+        Assert.Equal(2, MainForm.PrintPaper(3).Content.Text.Count(c => c == '\f'));
+    }
 }

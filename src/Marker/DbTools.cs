@@ -429,7 +429,7 @@ namespace McBank.Marker
             decimal markValue = 0; cnt = 0;
             try
             {
-                objDapan = dapan[made];
+                objDapan = dapan[SkipSwapCheck ? "" : made];
             }
             catch { }
             if (objDapan == null) return 0;
@@ -1003,9 +1003,37 @@ namespace McBank.Marker
             return false;
         }
 
+        /// <summary>
+        /// Reads the file as DoImport does and writes its rows into table, over the rows with the same
+        /// keylist columns (comma-separated). Only the columns the table has are taken; a number from the
+        /// spreadsheet goes in as its text, so codes compare equal to the stored ones. Returns the rows written.
+        /// </summary>
         public static int ImportCommon(string path, string table, string keylist)
         {
-            return 0;
+            DataTable src = ExternalData.ReadData(path, "data", "YES");
+            if (src == null) return 0;
+            string[] keys = keylist.Split(',');
+            List<string> cols = DbConnect.Select("Select * From " + table + " Limit 0").Columns.Cast<DataColumn>()
+                                         .Select(c => c.ColumnName).Where(c => src.Columns.Contains(c)).ToList();
+            string delete = "Delete From " + table + " Where " + string.Join(" And ", keys.Select((k, i) => k + "=@" + i));
+            string insert = "Insert Into " + table + "(" + string.Join(",", cols) + ") Values(" + string.Join(",", cols.Select((c, i) => "@" + i)) + ")";
+            Func<object, object> value = v => v is double ? StringFunctions.AsString(v) : v;
+            int t = 0;
+            SQLiteConnection con = DbConnect.Connection;
+            if (con.State != ConnectionState.Open) con.Open();
+            using (SQLiteTransaction tran = con.BeginTransaction())
+            {
+                using (SQLiteCommand cmd = con.CreateCommand())
+                {
+                    foreach (DataRow dr in src.Rows)
+                    {
+                        DbConnect.BatchSave(cmd, delete, keys.Select(k => value(dr[k])).ToArray());
+                        t += DbConnect.BatchSave(cmd, insert, cols.Select(c => value(dr[c])).ToArray());
+                    }
+                }
+                tran.Commit();
+            }
+            return t;
         }
     }
 
