@@ -532,7 +532,7 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>Places an ActiveX control, such as an HTML option button, at the range.</summary>
         public InlineShape AddOLEControl(ref object classType, ref object range)
         {
-            InlineShape shape = new InlineShape { Range = (Range)range, OLEFormat = new OLEFormat { ClassType = (string)classType } };
+            InlineShape shape = new InlineShape { OLEFormat = new OLEFormat() };
             Add(shape);
             return shape;
         }
@@ -540,13 +540,11 @@ namespace Microsoft.Office.Interop.Word
 
     public class InlineShape
     {
-        public Range Range { get; internal set; }
         public OLEFormat OLEFormat { get; internal set; }
     }
 
     public class OLEFormat
     {
-        public string ClassType { get; internal set; }
         public object Object { get; } = new OptionButton();
     }
 
