@@ -26,22 +26,22 @@ namespace McBank
             Width = 900;
             Height = 600;
             MenuStrip menu = new MenuStrip();
-            menu.Items.Add(Menu("Nhập từ file",
+            menu.Items.Add(SubMenu("Nhập từ file",
                 Item("Danh sách mã đề", () => DbTools.DoImport(0)),
                 Item("Công thức hoán vị", () => DbTools.DoImport(1)),
                 Item("Đáp án đề chuẩn", () => DbTools.DoImport(2)),
                 Item("Đáp án từng đề", () => DbTools.DoImport(3)),
                 Item("Bài thi", ImportSheets)));
-            menu.Items.Add(Menu("Lấy từ bảng xuất",
+            menu.Items.Add(SubMenu("Lấy từ bảng xuất",
                 Item("Mã đề", () => DbTools.SynSwapCode(false)),
                 Item("Đáp án đề chuẩn", () => DbTools.SynStandard(false)),
                 Item("Công thức hoán vị", () => DbTools.SynSwap(false))));
-            menu.Items.Add(Menu("Chấm thi",
+            menu.Items.Add(SubMenu("Chấm thi",
                 Item("Chấm bài", () => Marked(DbTools.DoMark(PublicVars.CurPaperInfo.Nbr, fitPP.Checked))),
                 Item("Chấm lại bài đã sửa", () => Marked(DbTools.ReMark(PublicVars.CurPaperInfo.Nbr, fitPP.Checked))),
                 Item("Chấm bài đang chọn", MarkSelected),
                 fitPP));
-            menu.Items.Add(Menu("In",
+            menu.Items.Add(SubMenu("In",
                 Item("Đề thi", () => PrintPaper(0).Application.Visible = true),
                 Item("Đáp án", () => PrintPaper(1).Application.Visible = true),
                 Item("Đề thi trên web", () => PrintPaper(2).Application.Visible = true),
@@ -54,7 +54,7 @@ namespace McBank
             subjects.DataSource = DbConnect.Select("Select SubjectNbr From Subject Order By SubjectNbr").AsEnumerable().Select(r => r[0].ToString()).ToList();
         }
 
-        private static ToolStripMenuItem Menu(string text, params ToolStripItem[] items)
+        private static ToolStripMenuItem SubMenu(string text, params ToolStripItem[] items)
         {
             ToolStripMenuItem menu = new ToolStripMenuItem(text);
             menu.DropDownItems.AddRange(items);

@@ -18,7 +18,7 @@ public class PrintTests
     /// Paper P: q1 (key B, shown shuffled 2,1,3,4), q2 a parent of c1 and c2 (c2 holds only its tag,
     /// shown 4,3,2,1), q3 without answers (key C). Groups 1 and 2.
     /// </summary>
-    public static void Bank()
+    internal static void Bank()
     {
         H.NewDb();
         paper = H.Subject("P", 4);
