@@ -9,12 +9,12 @@ using Xunit;
 
 public class ImportTests
 {
-    static void Subject()
+    static void Subject(string nbr = "T1")
     {
         H.NewDb();
-        H.Subject("T1", 2);
-        MainForm.PickSubject("T1");
-        DbTools.LoadOption("T1");
+        H.Subject(nbr, 2);
+        MainForm.PickSubject(nbr);
+        DbTools.LoadOption(nbr);
     }
 
     static string Import(int type, string file)
@@ -30,18 +30,25 @@ public class ImportTests
         return shown.Single();
     }
 
+    /// <summary>The subject code is a number, which the file reader types as one; the imports then mark through the standard key.</summary>
     [Fact]
     public void DoImportReadsEachKindFromCsv()
     {
-        Subject();
-        Assert.Equal("Đã import thành công: 2 dòng.", Import(0, H.Csv("mamon,made", "T1,101", "T1,102", "T2,103")));
+        Subject("205");
+        H.Set("205", "AnswerOption", true);
+        Assert.Equal("Đã import thành công: 2 dòng.", Import(0, H.Csv("mamon,made", "205,101", "205,102", "206,103")));
         Assert.Equal("101,102", H.Column("Select made From dethi Order By made"));
         Assert.Equal("Đã import thành công: 4 dòng.", Import(1, H.Csv("mamon,made,cauhoi,cautron,troncl1,troncl2,troncl3,troncl4,troncl5",
-            "T1,101,1,1,A,B,C,D,", "T1,101,2,2,A,B,C,D,", "T1,102,1,2,B,A,D,C,", "T1,102,2,1,D,C,B,A,")));
-        Assert.Equal("2BADC", H.Column("Select cautron||troncl1||troncl2||troncl3||troncl4 From hoanvi Where made='102' And cauhoi=1"));
-        Assert.Equal("Đã import thành công: 2 dòng.", Import(2, H.Csv("mamon,cauhoi,dapan,diem", "T1,1,A,5", "T1,2,B,5")));
-        Assert.Equal("Đã import thành công: 4 dòng.", Import(3, H.Csv("mamon,made,cautron,dapan,diem", "T1,101,1,A,5", "T1,101,2,B,5", "T1,102,1,C,5", "T1,102,2,D,5")));
+            "205,101,1,1,A,B,C,D,", "205,101,2,2,A,B,C,D,", "205,102,1,2,B,A,D,C,", "205,102,2,1,D,C,B,A,")));
+        Assert.Equal("2BADC", H.Column("Select cautron||troncl1||troncl2||troncl3||troncl4 From hoanvi Where mamon='205' And made='102' And cauhoi=1"));
+        Assert.Equal("Đã import thành công: 2 dòng.", Import(2, H.Csv("mamon,cauhoi,dapan,diem", "205,1,A,5", "205,2,B,5")));
+        Assert.Equal("Đã import thành công: 4 dòng.", Import(3, H.Csv("mamon,made,cautron,dapan,diem", "205,101,1,A,5", "205,101,2,B,5", "205,102,1,C,5", "205,102,2,D,5")));
         Assert.Equal("/A/5,/B/5,102/C/5,102/D/5", H.Column("Select made||'/'||dapan||'/'||diem From dapan Where made<>'101' Order By made,cauhoi"));
+        H.Sheet("205", 1, "101", "AB");
+        H.Sheet("205", 2, "102", "CB");
+        H.Sheet("205", 3, "102", "AB");
+        H.Answer(() => DbTools.DoMark("205", true));
+        Assert.Equal("10,10,5", H.Column("Select diem From baithi Order By mautin"));
     }
 
     [Fact]

@@ -685,7 +685,7 @@ namespace McBank.Marker
                     foreach (DataRow dr in drs)
                     {
                         DbConnect.BatchSave(cmd, "Insert into hoanvi(mamon,made,cauhoi,cautron,troncl1,troncl2,troncl3,troncl4,troncl5) Values(@0,@1,@2,@3,@4,@5,@6,@7,@8)"
-                                                , dr["mamon"], dr["made"], dr["cauhoi"], dr["cautron"], AnsConvert(dr["troncl1"]), AnsConvert(dr["troncl2"])
+                                                , StringFunctions.AsString(dr["mamon"]), dr["made"], dr["cauhoi"], dr["cautron"], AnsConvert(dr["troncl1"]), AnsConvert(dr["troncl2"])
                                                 , AnsConvert(dr["troncl3"]), AnsConvert(dr["troncl4"]), AnsConvert(dr["troncl5"]));
                     }
                 }
