@@ -122,13 +122,17 @@ namespace McBank
             int questNo = 1;
             foreach (DataRow quest in paper.Rows)
             {
+                if (kind == 3 && questNo > 1) PrintCommon.NewPage(doc);
                 if (StringFunctions.AsString(quest["GroupNo"]) != group)
                 {
                     group = StringFunctions.AsString(quest["GroupNo"]);
                     PrintCommon.PrintGroup(doc, PublicVars.CurPaperInfo.ID, group);
+                    // S_PrintWeb writes over the last paragraph, which holds the group's content.
+                    if (kind == 2) PrintCommon.NewLine(doc);
                 }
                 int children = StringFunctions.ParseInt(quest["NoOfChildren"], 0);
-                if (kind == 3 && questNo > 1) PrintCommon.NewPage(doc);
+                // A table takes the place of the paragraph that it is added at: the information gets its own.
+                if (kind == 3) PrintCommon.NewLine(doc);
                 if (kind == 2 && children > 0) PrintCommon.M_PrintForWeb(doc, quest, questNo);
                 else if (kind == 2) PrintCommon.S_PrintWeb(doc, quest, questNo);
                 else if (kind == 3 && children > 0) PrintCommon.M_PrintQuestionInfo(doc, (Guid)quest["QuestionID"]);

@@ -48,9 +48,10 @@ Create Table Question (
 );
 Create View vQuestionInfo As Select q.*, s.SubjDescr From Question q Left Join Subject s On s.SubjectID=q.SubjectID;
 -- A paper (PaperID is the subject's SubjectID): its groups and its questions in order, with a1 to a5 the
--- source answer shown at each position.
+-- source answer shown at each position; the view's TheAnswer is the position that shows the right answer.
 Create Table SamplePaperGroup (PaperID GUID, GroupNo INTEGER, Content BLOB);
 Create Table SamplePaperContent (PaperID GUID, QuestionID GUID, OrderNo INTEGER, GroupNo INTEGER,
     a1 INTEGER, a2 INTEGER, a3 INTEGER, a4 INTEGER, a5 INTEGER);
-Create View vSamplePaperContent As Select p.PaperID, p.OrderNo, p.GroupNo, p.a1, p.a2, p.a3, p.a4, p.a5, q.*
+Create View vSamplePaperContent As Select p.PaperID, p.OrderNo, p.GroupNo, p.a1, p.a2, p.a3, p.a4, p.a5,
+    Case q.TheAnswer When p.a1 Then 1 When p.a2 Then 2 When p.a3 Then 3 When p.a4 Then 4 When p.a5 Then 5 Else q.TheAnswer End As TheAnswer, q.*
     From SamplePaperContent p Inner Join Question q On q.QuestionID=p.QuestionID;

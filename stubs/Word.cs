@@ -143,15 +143,16 @@ namespace Microsoft.Office.Interop.Word
             Form form = new Form { Text = "Word", Width = 800, Height = 600 };
             form.Controls.Add(box);
             form.Show();
-            box.Text = text.ToString().Replace('\r', '\n').Replace(CellMark, '\t').Replace(RowMark, '\n').Replace('\f', '\n');
+            // Run by run, each with its format set before its text: Mono's RichTextBox fails on formats
+            // selected over text set at once, and draws a tab between two fonts over its neighbours.
             for (int i = 0, j; i < fmts.Count; i = j)
             {
                 for (j = i + 1; j < fmts.Count && fmts[j].Equals(fmts[i]); j++) { }
                 Fmt f = fmts[i];
-                box.Select(i, j - i);
                 box.SelectionFont = new System.Drawing.Font(f.Name, f.Size, (f.Bold != 0 ? FontStyle.Bold : 0)
                     | (f.Italic != 0 ? FontStyle.Italic : 0) | (f.Underline != WdUnderline.wdUnderlineNone ? FontStyle.Underline : 0));
                 box.SelectionColor = f.Color == WdColor.wdColorAutomatic ? Color.Black : ColorTranslator.FromWin32((int)f.Color);
+                box.AppendText(text.ToString(i, j - i).Replace('\r', '\n').Replace(CellMark, '\t').Replace(RowMark, '\n').Replace('\f', '\n').Replace("\t", "    "));
             }
             box.Select(0, 0);
         }

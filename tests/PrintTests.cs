@@ -15,7 +15,7 @@ public class PrintTests
     static Guid paper;
 
     /// <summary>
-    /// Paper P: q1 (key B, shown shuffled 2,1,3,4), q2 a parent of c1 and c2 (c2 holds only its tag,
+    /// Paper P: q1 (key B, shown shuffled 2,1,3,4, so at A), q2 a parent of c1 and c2 (c2 holds only its tag,
     /// shown 4,3,2,1), q3 without answers (key C). Groups 1 and 2.
     /// </summary>
     internal static void Bank()
@@ -30,6 +30,7 @@ public class PrintTests
         Quest(Guid.NewGuid(), q2, "c2", "(<2>)", 3, 2, 0, false, 4, 1, "4,3,2,1,5");
         Quest(Guid.NewGuid(), null, "q3", "Tự luận", 3, 0, 0, true, 5, 2, "1,2,3,4,5");
         H.Row("SamplePaperGroup", paper, 1, Encoding.UTF8.GetBytes("Phần I"));
+        H.Row("SamplePaperGroup", paper, 2, Encoding.UTF8.GetBytes("Phần II"));
     }
 
     static void Quest(Guid id, Guid? parent, string nbr, string text, int key, int order, int children, bool skip, int orderNo, int group, string shown)
@@ -93,8 +94,8 @@ public class PrintTests
         // A question that holds only its tag takes its answers on its own line.
         Assert.Equal("Câu 7: \tA. c2d\tB. c2c\r\tC. c2b\tD. c2a\r\r", Text(d => PrintCommon.S_PrintExamQuest(d, Row("c2"), 7, false, 2)));
         Document key = Doc(d => PrintCommon.S_PrintExamQuest(d, Row("q1"), 1, true, 2));
-        Assert.Equal("wdColorRed wdUnderlineDouble", Look(key, "B. "));
-        Assert.Equal("wdColorLightBlue wdUnderlineNone", Look(key, "A. "));
+        Assert.Equal("wdColorRed wdUnderlineDouble", Look(key, "A. "));
+        Assert.Equal("wdColorLightBlue wdUnderlineNone", Look(key, "B. "));
         Assert.Equal("wdColorBlue wdUnderlineNone", Look(key, "Câu 1:"));
         key = Doc(d => PrintCommon.S_PrintExamQuest(d, Row("q3"), 2, true, 2));
         Assert.EndsWith("Tự luận\r\rĐáp án: C\r", key.Content.Text);
@@ -165,9 +166,14 @@ public class PrintTests
     {
         Bank();
         Assert.Equal("\rPhần I\rCâu 1: Thủ đô?\rA. q1b\tB. q1a\tC. q1c\tD. q1d\r\rĐọc, trả lời câu 2 đến 3; 2-3.\rCâu 2:  Một\r"
-            + "A. c1a\tB. c1b\tC. c1c\tD. c1d\rCâu 3: \tA. c2d\tB. c2c\r\tC. c2b\tD. c2a\r\rCâu 4: Tự luận\r\r", MainForm.PrintPaper(0).Content.Text);
-        Assert.Equal("wdColorRed wdUnderlineDouble", Look(MainForm.PrintPaper(1), "B. "));
-        Assert.Equal(16, MainForm.PrintPaper(2).InlineShapes.Count);
-        Assert.Equal(2, MainForm.PrintPaper(3).Content.Text.Count(c => c == '\f'));
+            + "A. c1a\tB. c1b\tC. c1c\tD. c1d\rCâu 3: \tA. c2d\tB. c2c\r\tC. c2b\tD. c2a\r\rPhần II\rCâu 4: Tự luận\r\r", MainForm.PrintPaper(0).Content.Text);
+        Assert.Equal("wdColorRed wdUnderlineDouble", Look(MainForm.PrintPaper(1), "A. "));
+        Document web = MainForm.PrintPaper(2);
+        Assert.Equal(16, web.InlineShapes.Count);
+        Assert.StartsWith("\rPhần I\rCâu 1: Thủ đô?\r", web.Content.Text);
+        string sheets = MainForm.PrintPaper(3).Content.Text;
+        Assert.StartsWith("\rPhần I\rMã câu hỏi\aQ1\a", sheets);
+        Assert.Contains("\f\rPhần II\rMã câu hỏi\aQ3\a", sheets);
+        Assert.Equal(2, sheets.Count(c => c == '\f'));
     }
 }
