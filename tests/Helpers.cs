@@ -19,11 +19,10 @@ static class H
         DbConnect.Open(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db"));
     }
 
-    /// <summary>A subject with an empty conversion table, which replaces the one LoadOption keeps from an earlier subject.</summary>
     public static Guid Subject(string nbr, int count, Guid? group = null)
     {
         Guid id = Guid.NewGuid();
-        DbConnect.ExecSql("Insert Into Subject(SubjectID,SubjectNbr,SubjDescr,NoOfQuestions,GroupID,quidiem) Values(@0,@1,@1,@2,@3,'[]')", id, nbr, count, group);
+        DbConnect.ExecSql("Insert Into Subject(SubjectID,SubjectNbr,SubjDescr,NoOfQuestions,GroupID) Values(@0,@1,@1,@2,@3)", id, nbr, count, group);
         return id;
     }
 

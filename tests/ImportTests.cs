@@ -72,6 +72,8 @@ public class ImportTests
         Assert.Equal("Đề 101. Hoán vị câu trộn 2 thiếu lựa chọn B.", Fails(() => DbTools.ImportHoanvi(H.Table("mamon,made,cauhoi,cautron,troncl1,troncl2,troncl3,troncl4",
             "T1,101,1,1,A,B,C,D", "T1,101,2,2,A,A,C,D"))));
         Assert.Equal("", H.Column("Select made From hoanvi Union All Select made From dapan"));
+        // A four-option subject's file needs no fifth option column.
+        Assert.Equal(2, DbTools.ImportHoanvi(H.Table("mamon,made,cauhoi,cautron,troncl1,troncl2,troncl3,troncl4", "T1,101,1,1,A,B,C,D", "T1,101,2,2,A,B,C,D")));
     }
 
     [Fact]

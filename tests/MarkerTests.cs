@@ -74,12 +74,13 @@ public class MarkerTests
         H.Set("T1", "Minus", 10);
         H.Sheet("T1", 1, "101", "AB-D");
         H.Sheet("T1", 2, "101", "ABCD");
+        H.Sheet("T1", 3, "101", "AB--");
         Mark();
-        // One section answered: 7.5 less 10% is 6.75, rounded to 7; both answered zeroes the sheet.
-        Assert.Equal("7/3/7 0/4/0", H.Scores("T1"));
+        // One section answered: 7.5 less 10% is 6.75, rounded to 7; both answered zeroes the sheet; neither keeps the 5.
+        Assert.Equal("7/3/7 0/4/0 5/2/5", H.Scores("T1"));
         H.Set("T1", "MarkOpt", 3);
         Mark();
-        Assert.Equal("7/3/7 7/4/7", H.Scores("T1"));
+        Assert.Equal("7/3/7 7/4/7 5/2/5", H.Scores("T1"));
     }
 
     [Fact]
@@ -108,6 +109,10 @@ public class MarkerTests
         H.Sheet("T1", 2, "101", "AAAA");
         Mark();
         Assert.Equal("8/3/75 0/1/25", H.Scores("T1"));
+        // Without a table the subject is marked by points again.
+        H.Set("T1", "quidiem", null);
+        Mark();
+        Assert.Equal("7.5/3/7.5 2.5/1/2.5", H.Scores("T1"));
     }
 
     [Fact]
@@ -123,9 +128,16 @@ public class MarkerTests
         H.Row("dapan", "C2", "", 1, "D", 5, 0);
         H.Row("dapan", "C2", "", 2, "A", 5, 0);
         H.Sheet("C2", 1, "", "DA");
+        H.Sheet("C2", 2, "", "DAAB");
         MainForm.PickSubject("C2");
         Mark("C2");
-        Assert.Equal("10/2/10", H.Scores("C2"));
+        Assert.Equal("10/2/10 10/2/10", H.Scores("C2"));
+        // The optional sections count within the child's own answers: both answered, the better one counts.
+        H.Set("C2", "From1", 1); H.Set("C2", "NoQuest1", 1);
+        H.Set("C2", "From2", 2); H.Set("C2", "NoQuest2", 1);
+        H.Set("C2", "MarkOpt", 1);
+        Mark("C2");
+        Assert.Equal("5/2/5 5/2/5", H.Scores("C2"));
     }
 
     [Fact]

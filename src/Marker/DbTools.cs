@@ -91,11 +91,12 @@ namespace McBank.Marker
                 MinPoint = StringFunctions.ParseDec(dt.Rows[0]["MinPoint"]);
                 // A non-empty quidiem table switches marking to a count of correct answers
                 // followed by a lookup in the conversion table. When the column is empty, the
-                // table from the last subject that had one is kept.
+                // subject is marked by points.
                 if (!string.IsNullOrEmpty(dt.Rows[0]["quidiem"].ToString()))
                 {
                     quidiem = Coding.JSONDeserialize<List<QuiDiem>>(dt.Rows[0]["quidiem"].ToString());
                 }
+                else quidiem = new List<QuiDiem>();
                 // RoundMode is the number of steps per point, so 0 would divide by zero. The
                 // default of 2 rounds to halves.
                 if (RoundMode <= 0) RoundMode = 2;
@@ -168,7 +169,7 @@ namespace McBank.Marker
         }
 
         /// <summary>
-        /// Result codes: 0 means there are no optional sections or the sheet is blank, 2 means only
+        /// Result codes: 0 means there are no optional sections or both are blank, 2 means only
         /// section 2 was answered, 1 means only section 1, and 3 means both. From1 and From2 are
         /// 1-based. For example, From1=31 and No1=5 reads characters 31 to 35. A range past the end
         /// of the answer string counts as unanswered.
@@ -185,6 +186,7 @@ namespace McBank.Marker
             string sub2 = "";
             try { sub2 = McBank.Common.StringFunctions.AsString(traloi).Substring(From2 - 1, No2); }
             catch { }
+            if (sub1.Replace("-", "") == "" && sub2.Replace("-", "") == "") return 0;
             if (sub1.Replace("-", "") == "") return 2;
             if (sub2.Replace("-", "") == "") return 1;
             return 3;
@@ -286,7 +288,7 @@ namespace McBank.Marker
             // from index 40.
             int st = subs.Count > 1 ? subs.FirstOrDefault(r => r.Nbr == mamon).Start - 1 : 0;
 
-            for (int i = 0; i < Math.Min(das.Length, traloi.Length); i++)
+            for (int i = 0; i < Math.Min(das.Length - st, traloi.Length); i++)
             {
                 int n = i + st;
                 // A negative point value gives the question to everyone, whatever the answer, and
@@ -294,17 +296,18 @@ namespace McBank.Marker
                 if (das[n] == traloi[i] || diems[n] < 0)
                 {
                     decimal mark = Math.Abs(diems[n]);
-                    // The index range [From-1, From+No-1) matches CheckOption's substring. A
-                    // question in neither optional range belongs to the compulsory part.
-                    if (n >= From1 - 1 && n < From1 + No1 - 1) { subJecT2 += mark; }
-                    else if (n >= From2 - 1 && n < From2 + No2 - 1) { subJecT3 += mark; }
+                    // The index range [From-1, From+No-1) within the subject's own answers matches
+                    // CheckOption's substring. A question in neither optional range belongs to the
+                    // compulsory part.
+                    if (i >= From1 - 1 && i < From1 + No1 - 1) { subJecT2 += mark; }
+                    else if (i >= From2 - 1 && i < From2 + No2 - 1) { subJecT3 += mark; }
                     else subJecT1 += mark;
                     cnt++;
                 }
                 else if (traloi[i] != '-')
                 {
-                    if (n >= From1 - 1 && n < From1 + No1 - 1) subJecT2 -= diemtrus[n];
-                    else if (n >= From2 - 1 && n < From2 + No2 - 1) subJecT3 -= diemtrus[n];
+                    if (i >= From1 - 1 && i < From1 + No1 - 1) subJecT2 -= diemtrus[n];
+                    else if (i >= From2 - 1 && i < From2 + No2 - 1) subJecT3 -= diemtrus[n];
                     else subJecT1 -= diemtrus[n];
                 }
             }
@@ -375,9 +378,11 @@ namespace McBank.Marker
                 if (objDapan != null)
                 {
                     int cnt;
-                    maxvalue = Math.Max(maxvalue, DoMark(bt["mamon"], objDapan, bt["traloi"], out cnt));
-                    bt["ketqua"] = cnt;
-                    // Without fitPP the loop goes on, so ketqua is overwritten by each key tried.
+                    decimal value = DoMark(bt["mamon"], objDapan, bt["traloi"], out cnt);
+                    // Without fitPP the loop goes on, and ketqua keeps the count of the first key
+                    // that gave the highest score.
+                    if (i == 0 || value > maxvalue) bt["ketqua"] = cnt;
+                    maxvalue = Math.Max(maxvalue, value);
                     if (fitPP || SkipSwapCheck) break;
                 }
             } while (!fitPP && ++i < dapan.Count);
@@ -654,6 +659,12 @@ namespace McBank.Marker
             {
                 if (!KtColumn(scr, "troncl" + StringFunctions.AsString(i))) return false;
             }
+            // The option columns past the subject's answer count are added empty so that
+            // SaveHoanvi can read all five.
+            for (int i = nNoOfAnswers + 1; i <= 5; i++)
+            {
+                if (!scr.Columns.Contains("troncl" + StringFunctions.AsString(i))) scr.Columns.Add("troncl" + StringFunctions.AsString(i));
+            }
             DataTable maden = DbConnect.Select("Select * From Dethi Where mamon=@0", PublicVars.CurSubjectGroup.Nbr); DataRow[] drs;
             if (maden.Rows.Count == 0) { MsgBox.Show("Chưa nhập mã đề.", FormBase.ProductInfo.Value); return false; }
             foreach (SubSubject mh in PubFuncs.ChildListSubject())
@@ -773,7 +784,8 @@ namespace McBank.Marker
                 {
                     drs = scr.Select(string.Format(ktDapan, mh.Nbr, i));
                     if (drs.Length == 0) { MsgBox.Show("Không tìm thấy câu hỏi " + StringFunctions.AsString(i), FormBase.ProductInfo.Value); return false; }
-                    if (anscol.IndexOf(StringFunctions.LowerCase(StringFunctions.AsString(drs[0]["dapan"]))) < 0)
+                    if (anscol.IndexOf(StringFunctions.LowerCase(StringFunctions.AsString(drs[0]["dapan"]))) < 0
+                        || StringFunctions.AsString(drs[0]["dapan"]).Length != 1)
                     {
                         MsgBox.Show("Đáp án câu hỏi " + StringFunctions.AsString(i) + " không đúng (nhập ABCDE).", FormBase.ProductInfo.Value);
                         return false;
