@@ -19,7 +19,6 @@ namespace Microsoft.Office.Interop.Word
     public enum WdCellVerticalAlignment { wdCellAlignVerticalCenter = 1 }
     public enum WdAutoFitBehavior { wdAutoFitFixed = 0, wdAutoFitContent = 1, wdAutoFitWindow = 2 }
     public enum WdDefaultTableBehavior { wdWord9TableBehavior = 1 }
-    public enum WdDefaultListBehavior { wdWord10ListBehavior = 2 }
     public enum WdTableFieldSeparator { wdSeparateByTabs = 1 }
     public enum WdCollapseDirection { wdCollapseEnd = 0 }
     public enum WdBreakType { wdPageBreak = 7 }
@@ -530,9 +529,14 @@ namespace Microsoft.Office.Interop.Word
 
     public class InlineShapes : List<InlineShape>
     {
-        /// <summary>Places an ActiveX control, such as an HTML option button, at the range.</summary>
+        /// <summary>
+        /// Places an ActiveX control, such as an HTML option button, at the range; as in Word, it takes the place
+        /// of the range's text when the range isn't collapsed. The control is kept here, with no mark in the text.
+        /// </summary>
         public InlineShape AddOLEControl(ref object classType, ref object range)
         {
+            Range at = (Range)range;
+            if (at.End > at.Start) at.Text = "";
             InlineShape shape = new InlineShape { OLEFormat = new OLEFormat() };
             Add(shape);
             return shape;

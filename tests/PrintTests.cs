@@ -159,6 +159,7 @@ public class PrintTests
         Assert.Equal("1x4/400", layout(900, 4));
         Table table = PrintCommon.GetAnswerLayout(new Application().Documents.Add(), 4, 130);
         Assert.Equal("2 2", table.Columns.Count + " " + table.Range.Text.Count(c => c == '\u001E'));
+        Assert.Single(PrintCommon.GetAnswerLayout(new Application().Documents.Add(), 4, 0).Columns);
     }
 
     [Fact]

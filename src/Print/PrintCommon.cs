@@ -375,8 +375,10 @@ namespace McBank.Print
                 aRange.Font.Bold = 1;
                 aRange.Font.Size = WordControl.WordFontSize;
                 
-                // The range is re-read to cover the whole cell, and the control is placed over it.
+                // The range is re-read and collapsed to the start of the cell, so the control goes in
+                // front of the answer instead of taking the place of its text.
                 aRange = table.Cell(i, 1).Range;
+                aRange.End = aRange.Start;
                 pasteRange = aRange;
                 InlineShape iLine;
                 iLine = aRange.InlineShapes.AddOLEControl(ref oClassType, ref pasteRange);
@@ -476,7 +478,7 @@ namespace McBank.Print
                 string s = "";
                 if (id != Guid.Empty) s = " And SubjectID=@1";
                 childs = DbConnect.Select("Select * From Question Where ParentID=@0 " + s
-                +" Order By ChildOrderNo", ToolTipProvider.conn, quest["QuestionID"], id);
+                +" Order By ChildOrderNo", ToolTipProvider.conn, quest["QuestionID"], quest["SubjectID"]);
             }
             NewLine(oDoc);
             for (int j = 0; j < childs.Rows.Count; j++)
@@ -542,10 +544,10 @@ namespace McBank.Print
             NewLine(oDoc);
             double printAreaWidth = oDoc.PageSetup.PageWidth - oDoc.PageSetup.LeftMargin - oDoc.PageSetup.RightMargin;
             object charW = Wd.WdCharacterWidth.wdWidthFullWidth;
-            // MaxAnsLen of 0 would throw on the integer cast of infinity. Only the floor-to-zero
-            // case is guarded, by forcing one column.
+            // MaxAnsLen of 0 divides to infinity, whose integer cast is negative, so any count
+            // below one is taken as one column.
             int col = (int)Math.Floor(printAreaWidth / MaxAnsLen);
-            if (col == 0) col = 1;
+            if (col <= 0) col = 1;
             int rows = 1;
             if (col > NoOfAns)
                 col = NoOfAns;
@@ -564,7 +566,7 @@ namespace McBank.Print
             // here, unlike answerLayout.
             double colWidth = (printAreaWidth ) / col;
             Range range = oDoc.Paragraphs.Last.Range;
-            object defaultTableBehavior = Wd.WdDefaultListBehavior.wdWord10ListBehavior;
+            object defaultTableBehavior = Wd.WdDefaultTableBehavior.wdWord9TableBehavior;
             object autoFitBehavior = Wd.WdAutoFitBehavior.wdAutoFitFixed;
             Wd.Table table = oDoc.Tables.Add(range, rows, col, ref defaultTableBehavior, ref autoFitBehavior);
 
