@@ -69,7 +69,7 @@ namespace McBank.Marker
         public static void LoadOption(string mamon = "")
         {
             mamon = string.IsNullOrEmpty(mamon) ? PublicVars.CurPaperInfo.Nbr : mamon;
-            System.Data.DataTable dt = DbConnect.Select("Select * From Subject Where SubjectNbr=@0", mamon);
+            DataTable dt = DbConnect.Select("Select * From Subject Where SubjectNbr=@0", mamon);
             if (dt.Rows.Count > 0)
             {
                 PublicVars.CurPaperInfo.QuestCount = StringFunctions.ParseInt(dt.Rows[0]["NoOfQuestions"], 0);
@@ -80,11 +80,9 @@ namespace McBank.Marker
                 MarkOpt = StringFunctions.ParseInt(dt.Rows[0]["MarkOpt"], 0);
                 Minus = StringFunctions.ParseDec(dt.Rows[0]["Minus"]);
 
-                bool? mark = dt.Rows[0].Field<bool?>("AnswerOption");
-                MarkWithStd = (mark == true);
-                // The assignment to mark is only reused as a temporary; the comparison with true
-                // turns a null column into false.
-                SkipSwapCheck = ((mark = dt.Rows[0].Field<bool?>("SkipSwap")) == true);
+                // The comparison with true turns a null column into false.
+                MarkWithStd = dt.Rows[0].Field<bool?>("AnswerOption") == true;
+                SkipSwapCheck = dt.Rows[0].Field<bool?>("SkipSwap") == true;
                 RoundMode = StringFunctions.ParseInt(dt.Rows[0]["RoundMode"], 0);
                 nNoOfAnswers = StringFunctions.ParseInt(dt.Rows[0]["NoOfAnswers"], 0);
                 MaxPoint = StringFunctions.ParseDec(dt.Rows[0]["MaxPoint"]);
@@ -106,9 +104,8 @@ namespace McBank.Marker
                 if (PublicVars.CurPaperInfo.Nbr != PublicVars.CurSubjectGroup.Nbr)
                 {
                     dt = DbConnect.Select("Select * From Subject Where SubjectNbr=@0", PublicVars.CurSubjectGroup.Nbr);
-                    mark = dt.Rows[0].Field<bool?>("AnswerOption");
-                    MarkWithStd = (mark == true);
-                    SkipSwapCheck = ((mark = dt.Rows[0].Field<bool?>("SkipSwap")) == true);
+                    MarkWithStd = dt.Rows[0].Field<bool?>("AnswerOption") == true;
+                    SkipSwapCheck = dt.Rows[0].Field<bool?>("SkipSwap") == true;
                     RoundMode = StringFunctions.ParseInt(dt.Rows[0]["RoundMode"], 0);
                     nNoOfAnswers = StringFunctions.ParseInt(dt.Rows[0]["NoOfAnswers"], 0);
                 }
@@ -121,14 +118,12 @@ namespace McBank.Marker
         /// </summary>
         public static bool SynSwapCode(bool auto)
         {
-            System.Data.DataTable dt = DbConnect.Select("Select made From dethi Where mamon=@0 Limit 1", PublicVars.CurSubjectGroup.Nbr);
+            DataTable dt = DbConnect.Select("Select made From dethi Where mamon=@0 Limit 1", PublicVars.CurSubjectGroup.Nbr);
             if (dt.Rows.Count > 0 && !auto)
             {
-                if (MsgBox.Show("Môn thi đã có mã đề, thay thế?", FormBase.ProductInfo.Value, MsgBoxButton.YesNo, MsgBoxIcon.Exclamation) != System.Windows.Forms.DialogResult.Yes) return false;
+                if (MsgBox.Show("Môn thi đã có mã đề, thay thế?", FormBase.ProductInfo.Value, MsgBoxButton.YesNo, MsgBoxIcon.Exclamation) != DialogResult.Yes) return false;
             }
-            // A non-short-circuit & is used, but both operands are plain booleans, so the result
-            // is the same as &&.
-            if (dt.Rows.Count > 0 & auto) return false;
+            if (dt.Rows.Count > 0 && auto) return false;
             DbConnect.ExecSql("Delete From dethi Where mamon=@0", PublicVars.CurSubjectGroup.Nbr);
             DbConnect.ExecSql("Insert Into dethi(mamon,made) Select mamon,made From ____ExportDethi Where mamon=@0", PublicVars.CurSubjectGroup.Nbr);
             return true;
@@ -140,12 +135,12 @@ namespace McBank.Marker
         /// </summary>
         public static void SynStandard(bool auto)
         {
-            System.Data.DataTable dt = DbConnect.Select("Select cauhoi From dapan Where mamon=@0 And (made='' Or made is null) Limit 1", PublicVars.CurPaperInfo.Nbr);
+            DataTable dt = DbConnect.Select("Select cauhoi From dapan Where mamon=@0 And (made='' Or made is null) Limit 1", PublicVars.CurPaperInfo.Nbr);
             if (dt.Rows.Count > 0 && !auto)
             {
-                if (MsgBox.Show("Môn thi đã có đáp án chuẩn, thay thế?", FormBase.ProductInfo.Value, MsgBoxButton.YesNo, MsgBoxIcon.Exclamation) != System.Windows.Forms.DialogResult.Yes) return;
+                if (MsgBox.Show("Môn thi đã có đáp án chuẩn, thay thế?", FormBase.ProductInfo.Value, MsgBoxButton.YesNo, MsgBoxIcon.Exclamation) != DialogResult.Yes) return;
             }
-            if (dt.Rows.Count > 0 & auto) return;
+            if (dt.Rows.Count > 0 && auto) return;
             DbConnect.ExecSql("Delete From dapan Where mamon=@0 And (made is null Or made='')", PublicVars.CurPaperInfo.Nbr);
             DbConnect.ExecSql("Insert Into dapan(mamon,made,cauhoi,dapan) Select mamon,'' as made,cauhoi,dapan From ____ExportDapan Where mamon=@0", PublicVars.CurPaperInfo.Nbr);
         }
@@ -156,12 +151,12 @@ namespace McBank.Marker
         /// </summary>
         public static bool SynSwap(bool auto)
         {
-            System.Data.DataTable dt = DbConnect.Select("Select cauhoi From hoanvi Where mamon=@0 Limit 1", PublicVars.CurPaperInfo.Nbr);
+            DataTable dt = DbConnect.Select("Select cauhoi From hoanvi Where mamon=@0 Limit 1", PublicVars.CurPaperInfo.Nbr);
             if (dt.Rows.Count > 0 && !auto)
             {
-                if (MsgBox.Show("Môn thi đã có công thức trộn đề, thay thế?", FormBase.ProductInfo.Value, MsgBoxButton.YesNo, MsgBoxIcon.Exclamation) != System.Windows.Forms.DialogResult.Yes) return false;
+                if (MsgBox.Show("Môn thi đã có công thức trộn đề, thay thế?", FormBase.ProductInfo.Value, MsgBoxButton.YesNo, MsgBoxIcon.Exclamation) != DialogResult.Yes) return false;
             }
-            if (dt.Rows.Count > 0 & auto) return false;
+            if (dt.Rows.Count > 0 && auto) return false;
             DbConnect.ExecSql("Delete From hoanvi Where mamon=@0", PublicVars.CurPaperInfo.Nbr);
             dt = DbConnect.Select("Select mamon,made,cauhoi,cautron,troncl1,troncl2,troncl3,troncl4,troncl5 From ____ExportHoanvi Where mamon=@0", PublicVars.CurPaperInfo.Nbr);
             SaveHoanvi(dt.AsEnumerable().ToArray());
@@ -178,13 +173,13 @@ namespace McBank.Marker
         {
             if (No1 == 0 && No2 == 0) return 0;
             if (traloi == null) return 0;
-            if (McBank.Common.StringFunctions.AsString(traloi).Trim() == "") return 0;
+            if (StringFunctions.AsString(traloi).Trim() == "") return 0;
 
             string sub1 = "";
-            try { sub1 = McBank.Common.StringFunctions.AsString(traloi).Substring(From1 - 1, No1); }
+            try { sub1 = StringFunctions.AsString(traloi).Substring(From1 - 1, No1); }
             catch { }
             string sub2 = "";
-            try { sub2 = McBank.Common.StringFunctions.AsString(traloi).Substring(From2 - 1, No2); }
+            try { sub2 = StringFunctions.AsString(traloi).Substring(From2 - 1, No2); }
             catch { }
             if (sub1.Replace("-", "") == "" && sub2.Replace("-", "") == "") return 0;
             if (sub1.Replace("-", "") == "") return 2;
@@ -253,7 +248,7 @@ namespace McBank.Marker
             }
             else
             {
-                System.Data.DataTable dt = DbConnect.Select("Select distinct made From dethi Where mamon=@0", PublicVars.CurSubjectGroup.Nbr);
+                DataTable dt = DbConnect.Select("Select distinct made From dethi Where mamon=@0", PublicVars.CurSubjectGroup.Nbr);
                 foreach (DataRow dr in dt.Rows)
                 {
                     ht.Add(StringFunctions.AsString(dr["made"]), LoadDapan(mamon, StringFunctions.AsString(dr["made"])));
@@ -279,9 +274,9 @@ namespace McBank.Marker
             decimal[] diemtrus = dapan["diemtru"] as decimal[];
             cnt = 0;
             if (das != null && das.Length == 0) return 0;
-            int x = CheckOption(traloi);
+            int answered = CheckOption(traloi);
 
-            decimal subJecT1 = 0, subJecT2 = 0, subJecT3 = 0;
+            decimal score = 0, optional1 = 0, optional2 = 0;
 
             List<SubSubject> subs = PubFuncs.ChildListSubject();
             // Start is 1-based within the group, so a child starting at question 41 reads the key
@@ -299,19 +294,19 @@ namespace McBank.Marker
                     // The index range [From-1, From+No-1) within the subject's own answers matches
                     // CheckOption's substring. A question in neither optional range belongs to the
                     // compulsory part.
-                    if (i >= From1 - 1 && i < From1 + No1 - 1) { subJecT2 += mark; }
-                    else if (i >= From2 - 1 && i < From2 + No2 - 1) { subJecT3 += mark; }
-                    else subJecT1 += mark;
+                    if (i >= From1 - 1 && i < From1 + No1 - 1) { optional1 += mark; }
+                    else if (i >= From2 - 1 && i < From2 + No2 - 1) { optional2 += mark; }
+                    else score += mark;
                     cnt++;
                 }
                 else if (traloi[i] != '-')
                 {
-                    if (i >= From1 - 1 && i < From1 + No1 - 1) subJecT2 -= diemtrus[n];
-                    else if (i >= From2 - 1 && i < From2 + No2 - 1) subJecT3 -= diemtrus[n];
-                    else subJecT1 -= diemtrus[n];
+                    if (i >= From1 - 1 && i < From1 + No1 - 1) optional1 -= diemtrus[n];
+                    else if (i >= From2 - 1 && i < From2 + No2 - 1) optional2 -= diemtrus[n];
+                    else score -= diemtrus[n];
                 }
             }
-            if (x != 0)
+            if (answered != 0)
             {
                 // MarkOpt chooses how the optional sections combine when at least one was
                 // answered. Case 1 always takes the better section. Case 2 gives neither when both
@@ -320,37 +315,37 @@ namespace McBank.Marker
                 switch (MarkOpt)
                 {
                     case 1:
-                        subJecT1 += subJecT2 > subJecT3 ? subJecT2 : subJecT3;
+                        score += optional1 > optional2 ? optional1 : optional2;
                         break;
                     case 2:
-                        if (x != 3) subJecT1 += subJecT2 > subJecT3 ? subJecT2 : subJecT3;
+                        if (answered != 3) score += optional1 > optional2 ? optional1 : optional2;
                         break;
                     case 3:
-                        if (x == 3) subJecT1 += subJecT2;
-                        else subJecT1 += subJecT2 > subJecT3 ? subJecT2 : subJecT3;
+                        if (answered == 3) score += optional1;
+                        else score += optional1 > optional2 ? optional1 : optional2;
                         break;
                     case 4:
-                        if (x == 3) subJecT1 += subJecT3;
-                        else subJecT1 += subJecT2 > subJecT3 ? subJecT2 : subJecT3;
+                        if (answered == 3) score += optional2;
+                        else score += optional1 > optional2 ? optional1 : optional2;
                         break;
                     default:
-                        if (x == 3) subJecT1 = 0; else subJecT1 += subJecT2 > subJecT3 ? subJecT2 : subJecT3;
+                        if (answered == 3) score = 0; else score += optional1 > optional2 ? optional1 : optional2;
                         break;
                 }
                 // Minus is a percentage cut, applied only when optional sections exist and were
                 // touched. For example, 8 with Minus=10 gives 7.2.
-                subJecT1 =  subJecT1 - ((subJecT1 * Minus) / 100);
+                score =  score - ((score * Minus) / 100);
             }
             if (quidiem.Count == 0) {
                 // Rounds to steps of 1/RoundMode. With RoundMode=2, 7.3 becomes 14.6, then 15,
                 // then 7.5. Clamping to MinPoint and MaxPoint happens only here, because converted
                 // scores are rescaled later.
-                subJecT1 = Math.Round(subJecT1 * RoundMode, MidpointRounding.AwayFromZero) / RoundMode;
+                score = Math.Round(score * RoundMode, MidpointRounding.AwayFromZero) / RoundMode;
 
-                if (subJecT1 < MinPoint) subJecT1 = MinPoint;
-                if (subJecT1 > MaxPoint) subJecT1 = MaxPoint;
+                if (score < MinPoint) score = MinPoint;
+                if (score > MaxPoint) score = MaxPoint;
             }
-            return subJecT1;
+            return score;
         }
 
         /// <summary>
@@ -394,7 +389,7 @@ namespace McBank.Marker
         /// answers changed from traloi0. The cell is written only when the value differs, so
         /// unchanged rows stay unmodified for the adapter.
         /// </summary>
-        private static void DoMark(ref System.Data.DataTable bailam, bool remark, bool fitPP)
+        private static void DoMark(ref DataTable bailam, bool remark, bool fitPP)
         {
             var dapan = LoadDapan(bailam.TableName);
             decimal markValue;
@@ -492,22 +487,22 @@ namespace McBank.Marker
             }
             // Rows with a negative xoa are left out. An unregistered copy reads only the first 20
             // sheets, ordered by mautin.
-            System.Data.DataTable bailams = DbConnect.Select("Select mamon,mautin,made,traloi,diem,xoa,traloi0,diemtotal,ketqua From vBaithi Where mamon=@0"
+            DataTable bailams = DbConnect.Select("Select mamon,mautin,made,traloi,diem,xoa,traloi0,diemtotal,ketqua From vBaithi Where mamon=@0"
                                                          + " And ifnull(xoa,0)>=0 Order by mautin" + (!McBank.Scanner.PubVars.IsValid && !McBank.Scanner.PubVars.UseSD ? " limit 20 " : ""), mamon);
             // Takes its length from the first non-empty answer string only, on the assumption that
             // every sheet of the subject has the same length.
-            int mClen = 0; //chiều dài tối đa bài làm
+            int sheetLength = 0; //chiều dài tối đa bài làm
             foreach (DataRow dr in bailams.Rows)
             {
                 if (!string.IsNullOrEmpty(StringFunctions.AsString(dr["traloi"])) && StringFunctions.AsString(dr["traloi"]).Length > 0)
                 {
-                    mClen = StringFunctions.AsString(dr["traloi"]).Length;
+                    sheetLength = StringFunctions.AsString(dr["traloi"]).Length;
                     break;
                 }
             }
             if (bailams.Rows.Count > 0)
             {
-                if (mClen < PublicVars.CurPaperInfo.QuestCount)
+                if (sheetLength < PublicVars.CurPaperInfo.QuestCount)
                 {
                     Program.StopWait();
                     MsgBox.Show("Số câu bài làm thấp hơn số câu trong định nghĩa môn thi.\nVào 'Môn thi/Xem-Sửa môn thi' để sửa lại!"); return -1;
@@ -565,10 +560,10 @@ namespace McBank.Marker
             if (con.State != ConnectionState.Open) con.Open();
             // All score updates go in one transaction, so a failure part-way leaves the stored
             // scores as they were.
-            using (SQLiteTransaction context = con.BeginTransaction())
+            using (SQLiteTransaction tran = con.BeginTransaction())
             {
                 da.Update(bailams);
-                context.Commit();
+                tran.Commit();
             }
             
             Program.StopWait();
