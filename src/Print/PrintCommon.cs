@@ -54,11 +54,11 @@ namespace McBank.Print
                 string s = range.Text.Replace(smarttag, "").Trim();
                 // This value is added to a point indent by the caller, so it behaves as a width in
                 // points even though it is marked cm.
-                if (s == "") return (float)55; //cm
+                if (s == "") return 55; //cm
             }
             catch
             {
-                return (float)55; //cm
+                return 55; //cm
             }
             return 0;
         }
@@ -594,7 +594,7 @@ namespace McBank.Print
             // Columns are the usable width divided by the longest answer length, floored. With 400
             // points of width and a length of 90 that gives 4. A zero maxlen divides to infinity
             // or NaN as float, so the <= 0 guard below matters.
-            cols = (int)Math.Floor((float)printAreaWidth / maxlen);
+            cols = (int)Math.Floor(printAreaWidth / maxlen);
             if (cols <= 0) cols = 1;
             rows = 1;
             if (cols > NoOfAns)
@@ -667,20 +667,20 @@ namespace McBank.Print
                 // share a row by writing the second pair into columns 3 and 4.
                 Wd.Table table = oDoc.Tables.Add(range, 20, 4, ref defaultTableBehavior, ref autoFitBehavior);
                 table.Borders.Enable = 0;
-                table.Columns[1].Width = oDoc.Application.CentimetersToPoints((float)6);
-                table.Columns[2].Width = oDoc.Application.CentimetersToPoints((float)3);
-                table.Columns[3].Width = oDoc.Application.CentimetersToPoints((float)4);
-                table.Columns[4].Width = oDoc.Application.CentimetersToPoints((float)4.5);
+                table.Columns[1].Width = oDoc.Application.CentimetersToPoints(6);
+                table.Columns[2].Width = oDoc.Application.CentimetersToPoints(3);
+                table.Columns[3].Width = oDoc.Application.CentimetersToPoints(4);
+                table.Columns[4].Width = oDoc.Application.CentimetersToPoints(4.5f);
                 
                 WriteCell(i++, table, "Mã câu hỏi", StringFunctions.UpperCase(StringFunctions.AsString(r["QuestionNbr"])), font, 1);
                 i++;
                 WriteCell(i++, table, "Môn thi", StringFunctions.AsString(r["SubjDescr"]), font, 1);
                 WriteCell(i++, table, "Chuyên môn", "", font, 1);
-                string Phanban;
-                if (StringFunctions.AsString(r["f_phanban"]) == "1") Phanban = "Phân ban";
-                else if (StringFunctions.AsString(r["f_phanban"]) == "2") Phanban = "Không phân ban";
-                else Phanban = "(Chung)";
-                WriteCell(i++, table, "Phân ban", Phanban, font, 1);
+                string cellText;
+                if (StringFunctions.AsString(r["f_phanban"]) == "1") cellText = "Phân ban";
+                else if (StringFunctions.AsString(r["f_phanban"]) == "2") cellText = "Không phân ban";
+                else cellText = "(Chung)";
+                WriteCell(i++, table, "Phân ban", cellText, font, 1);
                 i++;
             
                 WriteCell(i++, table, "Loại hình tư duy", "", font, 1);
@@ -688,10 +688,10 @@ namespace McBank.Print
                 // row.
                 table.Cell(i, 1).Range.Text = "Đáp án";
                 if (r["TheAnswer"] != DBNull.Value && Convert.ToInt32(r["TheAnswer"]) > 0)
-                    Phanban = AnswerHelper.ChangeToABC(r["TheAnswer"]);
+                    cellText = AnswerHelper.ChangeToABC(r["TheAnswer"]);
                 else 
-                    Phanban = "";
-                WriteCell(i++, table, "Đáp án", Phanban, font, 1);
+                    cellText = "";
+                WriteCell(i++, table, "Đáp án", cellText, font, 1);
                 WriteCell(i++, table, "Người nhập", StringFunctions.AsString(r["AuthorName"]), font, 1);
                 WriteCell(i++, table, "Ngày nhập", PubFuncs.DateToStr(r["InputDate"]), font, 1);
                 WriteCell(i, table, "Ngày duyệt", PubFuncs.DateToStr(r["ApprovedDate"]), font, 1);
@@ -702,7 +702,7 @@ namespace McBank.Print
                 WriteCell(i, table, "Ngày loại bỏ", PubFuncs.DateToStr(r["ActiveSetDate"]), font, 1);
                 WriteCell(i++, table, "Người loại bỏ", StringFunctions.AsString(r["ActiveSetBy"]), font, 3);
 
-                Phanban = "";
+                cellText = "";
                 try
                 {
                     // Lists the letters of the answers that may be swapped, such as ",A,C". The
@@ -710,14 +710,14 @@ namespace McBank.Print
                     for (int x = Convert.ToInt32(r["NoOfAnswers"]), j= 1; j <= x; j++)
                     {
                         if (StringFunctions.AsString(r["Answer" + StringFunctions.AsString(j) + "SwapYN"]) == "True")
-                            Phanban = Phanban + "," + AnswerHelper.ChangeToABC(j);
+                            cellText = cellText + "," + AnswerHelper.ChangeToABC(j);
                     }
                 }
                 catch
                 {
                 }
-                if (Phanban != "") Phanban = Phanban.Substring(1);
-                WriteCell(i++, table, "Hoán vị", Phanban, font, 1);
+                if (cellText != "") cellText = cellText.Substring(1);
+                WriteCell(i++, table, "Hoán vị", cellText, font, 1);
                 WriteCell(i++, table, "Độ khó chủ quan", StringFunctions.AsString(r["DiffLvlSubjective"]), font, 1);
                 WriteCell(i++, table, "Độ phân biệt chủ quan", StringFunctions.AsString(r["DistincLvlSubjective"]), font, 1);
                 WriteCell(i++, table, "Độ khó thống kê", StringFunctions.AsString(r["DiffLvlAvgStat"]), font, 1);
@@ -757,12 +757,12 @@ namespace McBank.Print
             // so the ChildOrderNo values must run from 1 to the number of children.
             Wd.Table table = oDoc.Tables.Add(range, childs.Rows.Count + 2, 7, ref defaultTableBehavior, ref autoFitBehavior);
             table.Borders.Enable = 1;
-            table.Columns[1].Width = oDoc.Application.CentimetersToPoints((float)1.5);
-            table.Columns[3].Width = oDoc.Application.CentimetersToPoints((float)2.5);
-            table.Columns[4].Width = oDoc.Application.CentimetersToPoints((float)2.5);
-            table.Columns[5].Width = oDoc.Application.CentimetersToPoints((float)2.5);
-            table.Columns[6].Width = oDoc.Application.CentimetersToPoints((float)2.5);
-            table.Columns[7].Width = oDoc.Application.CentimetersToPoints((float)2.5);
+            table.Columns[1].Width = oDoc.Application.CentimetersToPoints(1.5f);
+            table.Columns[3].Width = oDoc.Application.CentimetersToPoints(2.5f);
+            table.Columns[4].Width = oDoc.Application.CentimetersToPoints(2.5f);
+            table.Columns[5].Width = oDoc.Application.CentimetersToPoints(2.5f);
+            table.Columns[6].Width = oDoc.Application.CentimetersToPoints(2.5f);
+            table.Columns[7].Width = oDoc.Application.CentimetersToPoints(2.5f);
             table.Cell(1, 1).Range.Text = "Câu";
             table.Cell(1, 2).Range.Text = "Đáp án";
             table.Cell(1, 3).Range.Text = "Cho hoán vị";
@@ -782,7 +782,6 @@ namespace McBank.Print
             table.Cell(2, 5).Range.Text = "Khách quan";
             table.Cell(2, 7).Range.Text = "Khách quan";
             int orderNo;
-            string CCH = "";
             foreach (DataRow r in childs.Rows)
             {
                 orderNo = Convert.ToInt32(r["ChildOrderNo"]);
@@ -792,7 +791,6 @@ namespace McBank.Print
                 if (StringFunctions.AsString(r["ChildSwapYN"]) == "True")
                 {
                     table.Cell(orderNo + 2, 3).Range.Text = "x";
-                    CCH = CCH + "," + StringFunctions.AsString(orderNo);
                 }
                 table.Cell(orderNo + 2, 4).Range.Text = StringFunctions.AsString(r["DiffLvlSubjective"]);
                 table.Cell(orderNo + 2, 5).Range.Text = StringFunctions.AsString(r["DiffLvlAvgStat"]);
@@ -807,10 +805,10 @@ namespace McBank.Print
         public static void NewPage(Wd.Document oDoc)
         {
             Range range = oDoc.Paragraphs.Last.Range;
-            object missing = Wd.WdCollapseDirection.wdCollapseEnd;
-            range.Collapse(ref missing);
-            object obj = Wd.WdBreakType.wdPageBreak;
-            range.InsertBreak(ref obj);
+            object direction = Wd.WdCollapseDirection.wdCollapseEnd;
+            range.Collapse(ref direction);
+            object breakType = Wd.WdBreakType.wdPageBreak;
+            range.InsertBreak(ref breakType);
         }
         private static void newLine(Wd.Document oDoc, int SpaceSize)
         {
@@ -818,8 +816,8 @@ namespace McBank.Print
             // paragraph is always added at the document end. SpaceSize then sets the font size of
             // that collapsed range's paragraph.
             Range range = oDoc.Paragraphs.Last.Range;
-            object missing = Wd.WdCollapseDirection.wdCollapseEnd;
-            range.Collapse(ref missing);
+            object direction = Wd.WdCollapseDirection.wdCollapseEnd;
+            range.Collapse(ref direction);
             range.InsertParagraphAfter();
             
             if (SpaceSize > 0)
@@ -843,21 +841,21 @@ namespace McBank.Print
             object objReplace = textReplace;
             // Replace-all runs over the given range and then over the text of every document
             // shape. Find.ExecuteOld is tried when Execute throws.
-            object arg4 = Wd.WdFindWrap.wdFindContinue;
+            object wrap = Wd.WdFindWrap.wdFindContinue;
             object wdReplaceAll = Wd.WdReplace.wdReplaceAll;
-			object findByte = true;
+			object forward = true;
             object dummy = false;
             try
             {
                 range.Find.Execute(ref objFind, ref dummy, ref dummy, ref dummy, ref dummy, ref dummy,
-                    ref findByte, ref arg4, ref dummy, ref objReplace, ref wdReplaceAll, ref dummy, ref dummy, ref dummy, ref dummy);
+                    ref forward, ref wrap, ref dummy, ref objReplace, ref wdReplaceAll, ref dummy, ref dummy, ref dummy, ref dummy);
             }
             catch
             {
                 try
                 {
                     range.Find.ExecuteOld(ref objFind, ref dummy, ref dummy, ref dummy, ref dummy, ref dummy,
-                      ref findByte, ref arg4, ref dummy, ref objReplace, ref wdReplaceAll);
+                      ref forward, ref wrap, ref dummy, ref objReplace, ref wdReplaceAll);
                 }
                 catch (Exception e)
                 {
@@ -875,12 +873,12 @@ namespace McBank.Print
                     try
                     {
                         tr.Find.Execute(ref objFind, ref dummy, ref dummy, ref dummy, ref dummy, ref dummy,
-                       ref findByte, ref arg4, ref dummy, ref objReplace, ref wdReplaceAll, ref dummy, ref dummy, ref dummy, ref dummy);
+                       ref forward, ref wrap, ref dummy, ref objReplace, ref wdReplaceAll, ref dummy, ref dummy, ref dummy, ref dummy);
                     }
                     catch
                     {
                         tr.Find.ExecuteOld(ref objFind, ref dummy, ref dummy, ref dummy, ref dummy, ref dummy,
-                      ref findByte, ref arg4, ref dummy, ref objReplace, ref wdReplaceAll);
+                      ref forward, ref wrap, ref dummy, ref objReplace, ref wdReplaceAll);
                     }
                 }
             }
